@@ -41,6 +41,15 @@ namespace KBiEntreBD.Tests
             this.host.Abort();
         }
 
+        /// <summary>
+        /// Aborts the server, as a lost connection would, and starts it again.
+        /// </summary>
+        void RestartServer(string password)
+        {
+            this.host.Abort();
+            this.host = KBiEntreService.Open(this.port, "ana", password);
+        }
+
         int Login(string password)
         {
             return this.entre.ProgramLogin(new object[] { "ana", password }, out this.datosOUT, out this.error);
@@ -153,8 +162,7 @@ namespace KBiEntreBD.Tests
         public void AfterAConnectionLossEjecutarSQLLogsInAgainAndRuns()
         {
             Assert.Equal(0, this.Login("secreto"));
-            this.host.Abort();
-            this.host = KBiEntreService.Open(this.port, "ana", "secreto");
+            this.RestartServer("secreto");
 
             Assert.Equal(new object[] { new object[] { 7L } }, this.Sql("SELECT 7"));
         }
@@ -163,8 +171,7 @@ namespace KBiEntreBD.Tests
         public void CallsThatDoNotReconnectReportInactivity()
         {
             Assert.Equal(0, this.Login("secreto"));
-            this.host.Abort();
-            this.host = KBiEntreService.Open(this.port, "ana", "secreto");
+            this.RestartServer("secreto");
 
             COMException ex = Assert.Throws<COMException>(() => this.entre.BuscarFechaServidor());
             Assert.Contains("inactividad", ex.Message);
@@ -174,8 +181,7 @@ namespace KBiEntreBD.Tests
         public void ReconnectWithAChangedPasswordRaisesTheServersText()
         {
             Assert.Equal(0, this.Login("secreto"));
-            this.host.Abort();
-            this.host = KBiEntreService.Open(this.port, "ana", "otra");
+            this.RestartServer("otra");
 
             COMException ex = Assert.Throws<COMException>(() => this.Sql("SELECT 7"));
             Assert.Contains("contraseña incorrectos", ex.Message);
