@@ -47,13 +47,18 @@ namespace KBiEntreBD
 
         /// <summary>
         /// Must be called before any other member, because com stays null until then. Each call
-        /// replaces the channel without closing the previous one. The two values are kept so
+        /// aborts the previous channel, often faulted, and replaces it. The two values are kept so
         /// InicializaServer can rebuild the same endpoint after a connection loss.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
 
             this.com = new ServiceWrapper<IKBiEntreWCF>(valueA, valueB).Channel;
 
