@@ -9,7 +9,7 @@ namespace KBiEntreBD
         /// <summary>
         /// Must be called before any other member, so the channel exists.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         /// <summary>
         /// A return of 1 signals a failed login. After a connection loss or timeout the return is

@@ -23,8 +23,8 @@ namespace KBiEntreBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Rebuilds the channel from the last Set_Appserver arguments and replays the last
@@ -35,7 +35,7 @@ namespace KBiEntreBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // g_data_in only holds what the last ProgramLogin call stored. Before any login it is
             // null, and the cast inside ProgramLogin fails and surfaces as a COMException.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -50,17 +50,17 @@ namespace KBiEntreBD
         /// aborts the previous channel, often faulted, and replaces it. The two values are kept so
         /// InicializaServer can rebuild the same endpoint after a connection loss.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
 
-            this.com = new ServiceWrapper<IKBiEntreWCF>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<IKBiEntreWCF>(host, port).Channel;
 
         }
 
