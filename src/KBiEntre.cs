@@ -113,20 +113,20 @@ namespace KBiEntreBD
             // A null CommandText is sent as an empty string.
             if (CommandText == null) { CommandText = ""; }
             if (Params is DBNull) { Params = ""; }
-            object[] retorno;
+            object[] parametros;
             if (Params is object[] && !(Params is DBNull))
-            { retorno = (object[])Params; }
+            { parametros = (object[])Params; }
             else
-            { retorno = new object[] { Params }; }
+            { parametros = new object[] { Params }; }
 
-            object retorno2;
+            object retorno;
             try
             {
                 // On a communication failure or timeout the call is retried once after
                 // InicializaServer, with the same wrapped array.
-                retorno2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref retorno, ref OwnerData);
+                retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return retorno2;
+                return retorno;
             }
             catch (FaultException ex)
             {
@@ -135,16 +135,16 @@ namespace KBiEntreBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                retorno2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref retorno, ref OwnerData);
+                retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return retorno2;
+                return retorno;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                retorno2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref retorno, ref OwnerData);
+                retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return retorno2;
+                return retorno;
             }
             catch (Exception ex)
             {
@@ -343,17 +343,17 @@ namespace KBiEntreBD
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] retorno;
+            object[] datosIN;
             if (pDataIN is DBNull)
             {
-                retorno = new object[] { "" };
+                datosIN = new object[] { "" };
             }
             else
-            { retorno = (object[])pDataIN; }
+            { datosIN = (object[])pDataIN; }
             try
             {
                 object[] datos;
-                int iRes = this.com.Generic(retorno, out datos);
+                int iRes = this.com.Generic(datosIN, out datos);
                 pDataOUT = datos;
                 return iRes;
             }
