@@ -1,8 +1,6 @@
 using System;
-using System.ServiceModel.Description;
 using KBiEntreBD.ServiceReference;
 using System.Runtime.InteropServices;
-using System.Net.NetworkInformation;
 using KactusDiscovery;
 using System.ServiceModel;
 
@@ -76,7 +74,7 @@ namespace KBiEntreBD
             {
                 retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (retorno == null) { return DBNull.Value; }
-                else { return retorno; };
+                else { return retorno; }
             }
             catch (FaultException ex)
             {
@@ -87,14 +85,14 @@ namespace KBiEntreBD
                 InicializaServer();
                 retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (retorno == null) { return DBNull.Value; }
-                else { return retorno; };
+                else { return retorno; }
             }
             catch (TimeoutException)
             {
                 InicializaServer();
                 retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (retorno == null) { return DBNull.Value; }
-                else { return retorno; };
+                else { return retorno; }
             }
             catch (Exception ex)
             {
@@ -114,7 +112,7 @@ namespace KBiEntreBD
             if (CommandText == null) { CommandText = ""; }
             if (Params is DBNull) { Params = ""; }
             object[] parametros;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             { parametros = (object[])Params; }
             else
             { parametros = new object[] { Params }; }
@@ -459,8 +457,7 @@ namespace KBiEntreBD
             try
             {
                 object[] datosIN = (object[])pDataIN;
-                int iRes = this.com.GenerarRMT(datosIN);
-                return iRes;
+                return this.com.GenerarRMT(datosIN);
             }
             catch (FaultException ex)
             {
@@ -560,7 +557,7 @@ namespace KBiEntreBD
         {
             if (com != null)
             {
-                if (((IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
                     ((IClientChannel)com).Abort();
                 }
