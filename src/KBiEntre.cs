@@ -35,7 +35,7 @@ namespace KBiEntreBD
         {
             Set_Appserver(g_host, g_port);
             // g_data_in only holds what the last ProgramLogin call stored. Before any login it is
-            // null, and the cast inside ProgramLogin fails and surfaces as a COMException.
+            // null, and null is what is sent.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
